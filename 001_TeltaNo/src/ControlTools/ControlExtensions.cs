@@ -1,0 +1,136 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+
+namespace ControlTools
+{
+    internal static class ControlExtensions
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void BeginInvokeOnUi(this Control o, Action action)
+        {
+            // Off the UI thread the action is queued to the control's thread. On the UI thread the
+            // delegate's BeginInvoke runs it on a thread-pool thread, not on the UI thread.
+            if (o.InvokeRequired)
+                o.BeginInvoke((Delegate) action);
+            else
+                action.BeginInvoke((AsyncCallback) null, (object) null);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void InvokeOnUi(this Control o, Action action)
+        {
+            // Blocks until the action has run on the control's thread; exceptions from the action
+            // reach the caller.
+            if (o.InvokeRequired)
+                o.Invoke((Delegate) action);
+            else
+                action();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void InvokeOnUiContainer(this ContainerControl o, Action action)
+        {
+            if (o.InvokeRequired)
+                o.Invoke((Delegate) action);
+            else
+                action();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void BeginInvokeSafely(this Control o, Action action)
+        {
+            // A null control is ignored, and every exception is swallowed, so failures here are
+            // silent.
+            if (o == null)
+                return;
+            if (o.InvokeRequired)
+            {
+                try
+                {
+                    // Checked inside the try because the control can still be disposed between
+                    // this check and the call.
+                    if (o.Disposing || o.IsDisposed)
+                        return;
+                    o.BeginInvoke((Delegate) action);
+                }
+                catch (Exception)
+                {
+                }
+            }
+            else
+            {
+                try
+                {
+                    // Runs on a thread-pool thread, not on the UI thread.
+                    action.BeginInvoke((AsyncCallback) null, (object) null);
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void InvokeSafely(this Control o, Action action)
+        {
+            if (o == null)
+                return;
+            if (o.InvokeRequired)
+            {
+                try
+                {
+                    if (o.Disposing || o.IsDisposed)
+                        return;
+                    o.Invoke((Delegate) action);
+                }
+                catch (Exception)
+                {
+                }
+            }
+            else
+            {
+                try
+                {
+                    // Exceptions from the action itself are swallowed too.
+                    action();
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same rules as InvokeSafely, for a ContainerControl.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void InvokeSafelyContainer(this ContainerControl o, Action action)
+        {
+            if (o == null)
+                return;
+            if (o.InvokeRequired)
+            {
+                try
+                {
+                    if (o.Disposing || o.IsDisposed)
+                        return;
+                    o.Invoke((Delegate) action);
+                }
+                catch (Exception)
+                {
+                }
+            }
+            else
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+    }
+}

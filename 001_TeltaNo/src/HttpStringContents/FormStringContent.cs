@@ -1,0 +1,16 @@
+using System.Net.Http;
+using System.Net.Http.Headers;
+
+namespace HttpStringContents
+{
+    /// <summary>
+    /// A JSON content.
+    /// </summary>
+    internal class FormStringContent : StringContent
+    {
+        /// <summary>
+        /// Gets media type for JSON data.
+        /// </summary>
+        public static readonly string JsonMediaType = "application/json";
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+
+namespace Logging
+{
+    internal interface ILogger
+    {
+        String Name();
+
+        /// <summary>
+        /// To unsubscribe, pass the same delegate that was added, or it will not be removed.
+        /// </summary>
+        void AddMessageLogged(Action<eZtak8Octl4q4PxMAPU.LogLevel, Logging2.Logger, String> handler);
+        void RemoveMessageLogged(Action<eZtak8Octl4q4PxMAPU.LogLevel, Logging2.Logger, String> handler);
+
+        /// <summary>
+        /// Each level has overloads that take an exception, a message, or both.
+        /// </summary>
+        void LogError(Exception exception);
+        void LogError(string message);
+        void LogError(string message, Exception exception);
+
+        String FormatMessage(String message);
+        String FormatMessage(String message, Exception exception);
+
+        void LogWarning(Exception exception);
+        void LogWarning(String message);
+        void LogWarning(String message, Exception exception);
+
+        void LogInfo(Exception exception);
+        void LogInfo(String message);
+        void LogInfo(String message, Exception exception);
+
+    }
+}

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Concurrent;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using DisposeTools;
+
+namespace WaitHandleCaching
+{
+    /// <summary>
+    /// Per-key cache of wait handles created on demand by the factory. Lazy wrappers mean that when
+    /// GetOrAdd races, only the stored entry's factory call runs, because the losing Lazy instances
+    /// are never read.
+    /// </summary>
+    [DefaultMember("Item")]
+    internal class WaitHandleCache<TKey, TWaitHandle> : IDisposable where TWaitHandle : EventWaitHandle
+    {
+        private readonly Func<TKey, bool> setSignal;
+        private readonly Func<TKey, int, bool> waitForSignal;
+        private ConcurrentDictionary<TKey, Lazy<TWaitHandle>> handles;
+        private Func<TKey, TWaitHandle> factory;
+        private readonly bool removeOnSignal;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [SpecialName]
+        public bool RemoveOnSignal() => removeOnSignal;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [SpecialName]
+        public int Count() => handles.Count;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [SpecialName]
+        public TWaitHandle GetItem(TKey key)
+        {
+            // The key must be present; otherwise lazy is null and reading Value throws.
+            handles.TryGetValue(key, out Lazy<TWaitHandle> lazy);
+            return lazy.Value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public WaitHandleCache(Func<TKey, TWaitHandle> o, bool removeOnSignal = true)
+        {
+            this.handles = new ConcurrentDictionary<TKey, Lazy<TWaitHandle>>();
+            this.factory = o ?? throw new ArgumentNullException(LicenseValidation.LicenseChecker.LookupString(138));
+            this.removeOnSignal = removeOnSignal;
+            // The mode is fixed at construction. With removeOnSignal, a handle serves one wait or
+            // signal and is then removed and disposed.
+            if (this.RemoveOnSignal())
+            {
+                this.setSignal = new Func<TKey, bool>(this.SetAndRemove);
+                this.waitForSignal = new Func<TKey, int, bool>(this.WaitAndRemove);
+                return;
+            }
+            this.setSignal = new Func<TKey, bool>(this.SetWithoutRemove);
+            this.waitForSignal = new Func<TKey, int, bool>(this.WaitWithoutRemove);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Dispose()
+        {
+            this.factory = (Func<TKey, TWaitHandle>) null;
+            // Entries are copied out and the map is cleared before disposal. Reading Value creates
+            // any handle that was not yet built, only so it can be disposed.
+            var array = this.handles.ToArray();
+            this.handles.Clear();
+            this.handles = (ConcurrentDictionary<TKey, Lazy<TWaitHandle>>) null;
+            foreach (var keyValuePair in array)
+                keyValuePair.Value.Value.DisposeSafely();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TWaitHandle GetOrAddValue(
+            TKey key,
+            TWaitHandle value)
+        {
+            // value is stored only when the key is absent; otherwise the existing handle is
+            // returned and value is left untouched.
+            return this.handles.GetOrAdd(key, new Lazy<TWaitHandle>(() => value)).Value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool SetSignal(TKey key) => this.setSignal(key);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool TryGet(TKey key, out TWaitHandle o)
+        {
+            if (this.handles.TryGetValue(key, out var lazy))
+            {
+                o = lazy.Value;
+                return true;
+            }
+            o = default (TWaitHandle);
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool TryRemove(TKey key, out TWaitHandle o)
+        {
+            if (this.handles.TryRemove(key, out var lazy))
+            {
+                o = lazy.Value;
+                return true;
+            }
+            o = default (TWaitHandle);
+            return false;
+        }
+
+        /// <summary>
+        /// TotalMilliseconds is truncated to int, e.g. 1.9 ms waits 1 ms; a span of -1 ms waits
+        /// without limit.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool WaitForSignalWithTimeout(TKey key, TimeSpan o) => this.waitForSignal(key, (int) o.TotalMilliseconds);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool WaitForSignal(TKey key, int o = -1) => this.waitForSignal(key, o);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool SetWithoutRemove(TKey key) => this.handles.TryGetValue(key, out var lazy) && lazy.Value.Set();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool SetAndRemove(TKey key)
+        {
+            // With no entry for the key this returns false and creates nothing, so a signal sent
+            // before the matching wait is lost in this mode.
+            if (!this.handles.TryRemove(key, out var lazy))
+                return false;
+            // Set runs before the handle is disposed, and its result is what the caller gets.
+            var flag = lazy.Value.Set();
+            lazy.Value.DisposeSafely();
+            return flag;
+        }
+
+        /// <summary>
+        /// Waiting creates the key's handle if it is absent, so a waiter can block before any
+        /// signal arrives.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool WaitWithoutRemove(TKey key, int o) => handles.GetOrAdd(key, new Lazy<TWaitHandle>(() => factory(key))).Value.WaitOne(o);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool WaitAndRemove(TKey key, int num)
+        {
+            bool flag = false;
+            Lazy<TWaitHandle> lazy1 = handles.GetOrAdd(key, new Lazy<TWaitHandle>(() => factory(key)));
+            try
+            {
+                flag = lazy1.Value.WaitOne(num);
+                return flag;
+            }
+            finally
+            {
+                // Runs after a timeout or exception too, removing and disposing whatever handle is
+                // stored under the key at that moment.
+                if (handles.TryRemove(key, out lazy1))
+                    lazy1.Value.DisposeSafely();
+            }
+        }
+    }
+}
