@@ -22,6 +22,11 @@ namespace FormEncoding
 
         private static readonly byte[] EmptyBytes = new byte[] { };
 
+        public ObjectFormContent(object o) : base(GetContentBytes(o))
+        {
+            Headers.ContentType = new MediaTypeHeaderValue(EmptyText);
+        }
+
         /// <summary>
         /// Empty or null gives an empty string. Spaces become "+" in form style, so "a b&amp;c"
         /// encodes as "a+b%26c".

@@ -12,7 +12,7 @@ namespace GenericResponses
         /// <summary>
         /// 响应回的内容会保存在这里
         /// </summary>
-        public TContent data;
+        public TContent responseData;
 
         /// <summary>
         /// 构造函数
@@ -33,7 +33,7 @@ namespace GenericResponses
             // No argument is checked. A failed request can pass a null message with its exception,
             // which makes IsSuccess false.
             this.response = message;
-            this.data = content;
+            this.responseData = content;
             this.error = e;
         }
     }

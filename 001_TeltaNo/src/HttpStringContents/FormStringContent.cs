@@ -12,5 +12,9 @@ namespace HttpStringContents
         /// Gets media type for JSON data.
         /// </summary>
         public static readonly string JsonMediaType = "application/json";
+
+        public FormStringContent(string text) : base(text, System.Text.Encoding.UTF8, JsonMediaType)
+        {
+        }
     }
 }

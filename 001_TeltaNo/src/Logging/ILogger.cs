@@ -4,13 +4,12 @@ namespace Logging
 {
     internal interface ILogger
     {
-        String Name();
+        String Name { get; }
 
         /// <summary>
         /// To unsubscribe, pass the same delegate that was added, or it will not be removed.
         /// </summary>
-        void AddMessageLogged(Action<eZtak8Octl4q4PxMAPU.LogLevel, Logging2.Logger, String> handler);
-        void RemoveMessageLogged(Action<eZtak8Octl4q4PxMAPU.LogLevel, Logging2.Logger, String> handler);
+        event Action<eZtak8Octl4q4PxMAPU.LogLevel, Logging2.Logger, String> MessageLogged;
 
         /// <summary>
         /// Each level has overloads that take an exception, a message, or both.

@@ -39,7 +39,7 @@ namespace Responses
         public string ReadContent()
         {
             // This reads from the response message and does not use the content field.
-            return C0X8J7nYXr5kLChW5tm.HttpContentExtensions.ReadRawString(this.response);
+            return TeltaNo.ExtendMethod.HttpContentExtensions.ReadContentStringAsync(this.response).GetAwaiter().GetResult();
         }
     }
 }

@@ -4,6 +4,13 @@ using System.Windows.Forms;
 
 namespace TeltaNo
 {
+    /// <summary>
+    /// Describes a browser build for TryUpdateBrowserAsync.
+    /// </summary>
+    public class BrowserDetail
+    {
+    }
+
     public class BrowserUrlChangedEventArgs : EventArgs
     {
         public string Url { get; set; }

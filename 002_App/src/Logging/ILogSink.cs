@@ -8,7 +8,7 @@ namespace App.Logging
 	/// </summary>
 	internal interface ILogSink
 	{
-		string Category { get; }
+		string Category();
 
 		event Action<LogSender, Logger, string> Logged;
 

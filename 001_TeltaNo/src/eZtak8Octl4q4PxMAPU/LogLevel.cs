@@ -1,0 +1,12 @@
+namespace eZtak8Octl4q4PxMAPU
+{
+    /// <summary>
+    /// Levels rise in severity, so a threshold admits itself and every level after it.
+    /// </summary>
+    internal enum LogLevel
+    {
+        Info,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,12 @@
+namespace NuqTIb30KEgMaptPE7
+{
+	/// <summary>
+	/// Levels rise in severity, so a threshold admits itself and every level after it.
+	/// </summary>
+	internal enum LogSender
+	{
+		Info,
+		Warning,
+		Error
+	}
+}

@@ -1,0 +1,14 @@
+// Stand-in for the obfuscated build's encrypted string table of 001_TeltaNo. The real table is
+// not part of these sources; this one returns the index as text and nothing else.
+using System.Globalization;
+
+namespace LicenseValidation
+{
+    internal static class LicenseChecker
+    {
+        public static string LookupString(int n)
+        {
+            return n.ToString(CultureInfo.InvariantCulture);
+        }
+    }
+}
