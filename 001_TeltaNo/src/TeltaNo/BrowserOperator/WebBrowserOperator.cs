@@ -99,7 +99,9 @@ namespace TeltaNo.BrowserOperator
         }
 
         public Task ClearCookieAsync() {
-            _browser.Document.Cookie.Remove(0, _browser.Document.Cookie.Length - 1);
+            foreach (var cookie in CookieHelper.ParseCookies(_browser.Document.Cookie)) {
+                _browser.Document.Cookie = $"{cookie.Key}={cookie.Value}; expires={DateTime.UtcNow.AddDays(-1).ToString("R", CultureInfo.InvariantCulture)}";
+            }
             return Task.CompletedTask;
         }
 
@@ -310,7 +312,8 @@ namespace TeltaNo.BrowserOperator
                                                 function f() {{
                                                      var m = document.getElementById('{0}');
                                                      if(m) {{
-                                                               return m.{1} = '{2}' ;
+                                                               m.{1} = '{2}';
+                                                               return true;
                                                      }} return false;
                                                 }} return f();
                                                 ",
