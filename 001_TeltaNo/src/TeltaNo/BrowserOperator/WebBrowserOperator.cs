@@ -99,8 +99,9 @@ namespace TeltaNo.BrowserOperator
         }
 
         public Task ClearCookieAsync() {
+            var expires = DateTime.UtcNow.AddDays(-1).ToString("R", CultureInfo.InvariantCulture);
             foreach (var cookie in CookieHelper.ParseCookies(_browser.Document.Cookie)) {
-                _browser.Document.Cookie = $"{cookie.Key}={cookie.Value}; expires={DateTime.UtcNow.AddDays(-1).ToString("R", CultureInfo.InvariantCulture)}";
+                _browser.Document.Cookie = $"{cookie.Key}={cookie.Value}; expires={expires}";
             }
             return Task.CompletedTask;
         }
