@@ -70,7 +70,7 @@ namespace TeltaNo.Tests
             sink.Error(new InvalidOperationException("boom"));
 
             Assert.Same(logger, Logger.GetLoggerByName(name));
-            Assert.Equal(name, sink.Category());
+            Assert.Equal(name, sink.Category);
             Assert.False(File.Exists(FileOf(318)));
             Assert.Contains("warn-line", File.ReadAllText(FileOf(332)));
             var errors = File.ReadAllText(FileOf(482));

@@ -8,7 +8,7 @@ namespace App.Logging
 	/// </summary>
 	internal interface ILogSink
 	{
-		string Category();
+		string Category { get; }
 
 		event Action<LogSender, Logger, string> Logged;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using App.Logging;
 using NuqTIb30KEgMaptPE7;
 using NuZXeS66k4LS5alVSg;
@@ -41,9 +42,9 @@ namespace App.Logging2
             set { mName = value; }
         }
 
-        public string Category()
+        public string Category
         {
-            return mName;
+            get { return mName; }
         }
 
         protected Logger(string name)
@@ -127,7 +128,8 @@ namespace App.Logging2
             if (handler == null)
                 throw new ArgumentNullException(Strings.sMYs9vWGBY(356));
             // Entries run in the order they were added. Duplicates are kept, and each one runs.
-            sGlobalHandlers.AddLast(new KeyValuePair<Func<LogSender, Logger, bool>, Action<LogSender, Logger, string>>(gateCondition, handler));
+            lock (sGlobalHandlers)
+                sGlobalHandlers.AddLast(new KeyValuePair<Func<LogSender, Logger, bool>, Action<LogSender, Logger, string>>(gateCondition, handler));
         }
 
 
@@ -139,7 +141,8 @@ namespace App.Logging2
         {
             // Matches only an entry whose gate and handler both equal the given delegates. Only
             // the first such entry is removed.
-            sGlobalHandlers.Remove(new KeyValuePair<Func<LogSender, Logger, bool>, Action<LogSender, Logger, string>>(gateCondition, handler));
+            lock (sGlobalHandlers)
+                sGlobalHandlers.Remove(new KeyValuePair<Func<LogSender, Logger, bool>, Action<LogSender, Logger, string>>(gateCondition, handler));
         }
 
         public void Error(string text)
@@ -205,7 +208,7 @@ namespace App.Logging2
         {
             // A null exception concatenates as empty text. The timestamp is formatted with the
             // current culture.
-            var o = DateTime.Now.ToString(Strings.sMYs9vWGBY(372), CultureInfo.CurrentCulture) + Strings.sMYs9vWGBY(422) + Category() + Strings.sMYs9vWGBY(422) + msg + Strings.sMYs9vWGBY(312) + (e != null ? e.ToString() : null);
+            var o = DateTime.Now.ToString(Strings.sMYs9vWGBY(372), CultureInfo.CurrentCulture) + Strings.sMYs9vWGBY(422) + Category + Strings.sMYs9vWGBY(422) + msg + Strings.sMYs9vWGBY(312) + (e != null ? e.ToString() : null);
             return o;
         }
 
@@ -286,9 +289,13 @@ namespace App.Logging2
                 // Runs for every level, whether or not the message was written to a file.
                 OnLogged(level, msg, error);
 
-                // Invoke the global handlers in the order they were assigned.
+                // Invoke the global handlers in the order they were assigned, from a copy taken
+                // under the lock so that adding or removing one meanwhile cannot break the loop.
                 // Every exception is caught.
-                foreach (var entry in sGlobalHandlers)
+                KeyValuePair<Func<LogSender, Logger, bool>, Action<LogSender, Logger, string>>[] handlers;
+                lock (sGlobalHandlers)
+                    handlers = sGlobalHandlers.ToArray();
+                foreach (var entry in handlers)
                 {
                     try
                     {
