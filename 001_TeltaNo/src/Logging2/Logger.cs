@@ -3,6 +3,7 @@ namespace Logging2 {
     using System.Collections.Generic;
     using System.Globalization;
     using System.IO;
+    using System.Linq;
     using eZtak8Octl4q4PxMAPU;
     using LicenseValidation;
     using Logging;
@@ -111,13 +112,17 @@ namespace Logging2 {
                 throw new ArgumentNullException(LicenseChecker.LookupString(4638));
             }
 
-            filters.AddLast(new KeyValuePair<Func<LogLevel, Logger, bool>, Action<LogLevel, Logger, string>>(predicate, action));
+            lock (filters) {
+                filters.AddLast(new KeyValuePair<Func<LogLevel, Logger, bool>, Action<LogLevel, Logger, string>>(predicate, action));
+            }
         }
 
         public static void RemoveFilter(Func<LogLevel, Logger, bool> predicate, Action<LogLevel, Logger, string> action) {
             // This matches by delegate equality on both parts and removes only the first equal
             // entry.
-            filters.Remove(new KeyValuePair<Func<LogLevel, Logger, bool>, Action<LogLevel, Logger, string>>(predicate, action));
+            lock (filters) {
+                filters.Remove(new KeyValuePair<Func<LogLevel, Logger, bool>, Action<LogLevel, Logger, string>>(predicate, action));
+            }
         }
 
         protected virtual void OnLogged(LogLevel level, string message, Exception exception) {
@@ -229,8 +234,15 @@ namespace Logging2 {
 
                 OnLogged(level, message, exception);
 
+                // The filters are copied under the lock, so adding or removing one meanwhile cannot
+                // break this loop.
+                KeyValuePair<Func<LogLevel, Logger, bool>, Action<LogLevel, Logger, string>>[] snapshot;
+                lock (filters) {
+                    snapshot = filters.ToArray();
+                }
+
                 foreach (KeyValuePair<Func<LogLevel, Logger, bool>, Action<LogLevel,
-                    Logger, string>> filter in filters) {
+                    Logger, string>> filter in snapshot) {
                     try {
                         // Filters receive the raw message, not the formatted text. Each one is
                         // isolated, so a throwing predicate or action does not stop the rest. A
