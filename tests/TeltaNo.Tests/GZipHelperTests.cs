@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Compression;
 using Xunit;
@@ -37,6 +38,21 @@ namespace TeltaNo.Tests
             var output = new MemoryStream();
             await GZipHelper.DecompressBytesToStreamAsync(await GZipHelper.CompressBytesAsync(data), output);
             Assert.Equal(data, output.ToArray());
+
+            // Cancelled after the first block is written: the rest must not pass for the whole.
+            var cancelling = new CancellingStream();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => GZipHelper.DecompressStreamAsync(new MemoryStream(packed), cancelling, 4, cancelling.Source.Token));
+        }
+
+        private sealed class CancellingStream : MemoryStream
+        {
+            public readonly CancellationTokenSource Source = new CancellationTokenSource();
+
+            public override void Write(byte[] buffer, int offset, int count)
+            {
+                base.Write(buffer, offset, count);
+                Source.Cancel();
+            }
         }
 
         [Fact]

@@ -247,12 +247,11 @@ namespace Compression
             using(GZipStream zip = new GZipStream(inStream, CompressionMode.Decompress, true))
             {
                 byte[] data = new byte[blockSize];
-                // Cancellation seen here ends the loop without throwing, so the method returns
-                // normally with only the blocks copied so far. A token cancelled during ReadAsync
-                // or WriteAsync may throw instead. A missing exception therefore does not prove
-                // the output is complete.
-                while(!token.IsCancellationRequested)
+                // Cancellation seen between blocks throws OperationCanceledException, so a caller
+                // never takes the blocks copied so far for a complete result.
+                while(true)
                 {
+                    token.ThrowIfCancellationRequested();
                     int size = await zip.ReadAsync(data, 0, blockSize, token).ConfigureAwait(false);
                     if(size <= 0)
                         break;
