@@ -38,6 +38,18 @@ namespace TeltaNo.Tests
                     Assert.True(queued.Wait(10000));
                     Assert.Equal(ui.ThreadId, ran);
                 }
+
+                // Called from the UI thread itself, the queued action still runs on that thread.
+                foreach (var begin in new Action<Control, Action>[] { ControlExtensions.BeginInvokeOnUi, ControlExtensions.BeginInvokeSafely })
+                {
+                    using (var queued = new ManualResetEventSlim())
+                    {
+                        ran = 0;
+                        ui.Form.InvokeOnUi(() => begin(ui.Form, () => { ran = Thread.CurrentThread.ManagedThreadId; queued.Set(); }));
+                        Assert.True(queued.Wait(10000));
+                        Assert.Equal(ui.ThreadId, ran);
+                    }
+                }
             }
         }
 

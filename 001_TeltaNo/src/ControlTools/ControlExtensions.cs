@@ -9,12 +9,11 @@ namespace ControlTools
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void BeginInvokeOnUi(this Control o, Action action)
         {
-            // Off the UI thread the action is queued to the control's thread. On the UI thread the
-            // delegate's BeginInvoke runs it on a thread-pool thread, not on the UI thread.
+            // The action is queued to the control's thread, from the UI thread as well as off it.
             if (o.InvokeRequired)
                 o.BeginInvoke((Delegate) action);
             else
-                action.BeginInvoke((AsyncCallback) null, (object) null);
+                o.BeginInvoke((Delegate) action);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -62,8 +61,8 @@ namespace ControlTools
             {
                 try
                 {
-                    // Runs on a thread-pool thread, not on the UI thread.
-                    action.BeginInvoke((AsyncCallback) null, (object) null);
+                    // Queued to the UI thread, like the call from another thread.
+                    o.BeginInvoke((Delegate) action);
                 }
                 catch (Exception)
                 {
