@@ -26,6 +26,34 @@ namespace TeltaNo.Tests
         }
 
         [Fact]
+        public async Task AWaiterThatTimesOutLeavesTheSharedEventToTheOthers()
+        {
+            using (var gate = new KeyedEventGate<string>(k => new ManualResetEventSlim()))
+            {
+                var waiter = Task.Run(() => gate.Wait("k", 5000));
+                Assert.True(SpinWait.SpinUntil(() => gate.Count() == 1, 5000));
+                Assert.False(gate.Wait("k", 50));
+
+                gate.Signal("k");
+
+                Assert.True(await waiter);
+                Assert.Equal(0, gate.Count());
+            }
+
+            using (var cache = new WaitHandleCache<string, ManualResetEvent>(k => new ManualResetEvent(false)))
+            {
+                var waiter = Task.Run(() => cache.WaitForSignal("k", 5000));
+                Assert.True(SpinWait.SpinUntil(() => cache.Count() == 1, 5000));
+                Assert.False(cache.WaitForSignal("k", 50));
+
+                Assert.True(cache.SetSignal("k"));
+
+                Assert.True(await waiter);
+                Assert.Equal(0, cache.Count());
+            }
+        }
+
+        [Fact]
         public void GateLosesAnEarlySignalWhenAutoRemovingAndKeepsALaterOneOtherwise()
         {
             using (var gate = new KeyedEventGate<string>(k => new ManualResetEventSlim()))
@@ -96,6 +124,14 @@ namespace TeltaNo.Tests
 
                 Assert.Equal(42, await waiter);
                 Assert.Equal(42, store.Wait2("k"));
+
+                // Removing a slot releases its waiter with the value it held.
+                store.Add("r");
+                var released = Task.Run(() => store.WaitFor("r", 5000));
+                Thread.Sleep(100);
+                store.Remove("r");
+                Assert.Same(released, await Task.WhenAny(released, Task.Delay(2000)));
+                Assert.Equal(0, await released);
             }
         }
 

@@ -11,8 +11,8 @@ namespace KeyedSignaling
 {
     /// <summary>
     /// Maps each key to a ManualResetEventSlim so threads can wait for a key and other threads can
-    /// signal it. With auto-remove on, an event lives only until it is signalled or one wait on it
-    /// ends.
+    /// signal it. With auto-remove on, an event lives only until it is signalled or the last wait on
+    /// it ends.
     /// </summary>
     [DefaultMember("Item")]
     internal class KeyedEventGate<TKey> : IDisposable
@@ -31,6 +31,12 @@ namespace KeyedSignaling
 
         private readonly bool _autoRemove;
 
+        /// <summary>
+        /// Counts the auto-remove waits on each event, so it is removed and disposed only once no
+        /// thread waits on it. Also the lock for removing and disposing.
+        /// </summary>
+        private readonly Dictionary<Lazy<ManualResetEventSlim>, int> _waiters = new Dictionary<Lazy<ManualResetEventSlim>, int>();
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsAutoRemove()
         {
@@ -46,8 +52,8 @@ namespace KeyedSignaling
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ManualResetEventSlim GetEvent(TKey key)
         {
-            _events.TryGetValue(key, out var lazyEvent);
-            return lazyEvent.Value;
+            // A missing key gives null, as TryGetEvent does.
+            return _events.TryGetValue(key, out var lazyEvent) ? lazyEvent.Value : null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -152,11 +158,15 @@ namespace KeyedSignaling
         private void SetAndRemoveEvent(TKey key)
         {
             // Removing the entry first means a later Wait on the key gets a new, unset event from
-            // the factory.
-            if (_events.TryRemove(key, out var lazyEvent))
+            // the factory. An event that threads still wait on is disposed by the last of them.
+            lock (_waiters)
             {
-                lazyEvent.Value.Set();
-                DisposableExtensions.DisposeSafely(lazyEvent.Value);
+                if (_events.TryRemove(key, out var lazyEvent))
+                {
+                    lazyEvent.Value.Set();
+                    if (!_waiters.ContainsKey(lazyEvent))
+                        DisposableExtensions.DisposeSafely(lazyEvent.Value);
+                }
             }
         }
 
@@ -171,18 +181,29 @@ namespace KeyedSignaling
         {
             bool result = false;
             // Creating the event here lets a waiter register before the key is ever signalled.
-            Lazy<ManualResetEventSlim> lazyEvent = _events.GetOrAdd(key, new Lazy<ManualResetEventSlim>(() => _eventFactory(key)));
+            Lazy<ManualResetEventSlim> lazyEvent;
+            lock (_waiters)
+            {
+                lazyEvent = _events.GetOrAdd(key, new Lazy<ManualResetEventSlim>(() => _eventFactory(key)));
+                _waiters[lazyEvent] = (_waiters.TryGetValue(lazyEvent, out var count) ? count : 0) + 1;
+            }
             try
             {
                 result = lazyEvent.Value.Wait(timeout);
             }
             finally
             {
-                // The entry is removed whether the wait succeeded, timed out or threw, so no wait
-                // leaves an entry behind.
-                if (_events.TryRemove(key, out lazyEvent))
+                // The last wait on the event removes its entry, unless a signal already did, whether
+                // the wait succeeded, timed out or threw, so no wait leaves an entry behind. A newer
+                // event stored under the key is left to its own waiters.
+                lock (_waiters)
                 {
-                    DisposableExtensions.DisposeSafely(lazyEvent.Value);
+                    if (--_waiters[lazyEvent] == 0)
+                    {
+                        _waiters.Remove(lazyEvent);
+                        ((ICollection<KeyValuePair<TKey, Lazy<ManualResetEventSlim>>>)_events).Remove(new KeyValuePair<TKey, Lazy<ManualResetEventSlim>>(key, lazyEvent));
+                        DisposableExtensions.DisposeSafely(lazyEvent.Value);
+                    }
                 }
             }
             return result;

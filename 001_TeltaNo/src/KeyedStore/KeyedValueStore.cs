@@ -19,9 +19,9 @@ namespace KeyedStore
         [MethodImpl(MethodImplOptions.NoInlining)]
         public TValue GetValue(TKey key)
         {
-            if (_slots.ContainsKey(key))
+            if (_slots.TryGetValue(key, out var slot))
             {
-                return _slots[key].GetValue();
+                return slot.GetValue();
             }
             return default(TValue);
         }
@@ -68,9 +68,8 @@ namespace KeyedStore
         public bool SetValue(TKey key, TValue value)
         {
             // Without a slot the value is discarded and false is returned.
-            if (_slots.ContainsKey(key))
+            if (_slots.TryGetValue(key, out var slot))
             {
-                ValueSlot<TValue> slot = _slots[key];
                 // The value is stored before the event is set, so a woken waiter reads it. The
                 // event is never reset, so later waits return at once with the latest value.
                 slot.SetValue(value);
@@ -113,12 +112,19 @@ namespace KeyedStore
         public TValue WaitCore(TKey key, int timeout, CancellationToken cancellationToken)
         {
             // A missing key returns default at once without waiting.
-            if (_slots.ContainsKey(key))
+            if (_slots.TryGetValue(key, out var slot))
             {
                 // The wait result is ignored. On timeout the current value, or default if none was
-                // set, is returned. Cancellation throws OperationCanceledException.
-                _slots[key].GetEvent().Wait(timeout, cancellationToken);
-                return _slots[key].GetValue();
+                // set, is returned. Cancellation throws OperationCanceledException. A slot removed
+                // meanwhile is set as it is disposed, so the wait ends with the value it held.
+                try
+                {
+                    slot.GetEvent().Wait(timeout, cancellationToken);
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+                return slot.GetValue();
             }
             return default;
         }

@@ -35,7 +35,9 @@ namespace SignalSlots
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose()
         {
-            // Only the event is disposed. The stored value is left untouched.
+            // Only the event is disposed. The stored value is left untouched. The event is set
+            // first, so threads still waiting on it are released.
+            GetEvent().Set();
             DisposableExtensions.DisposeSafely(GetEvent());
         }
 

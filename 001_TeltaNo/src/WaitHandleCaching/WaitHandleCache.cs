@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -20,6 +21,9 @@ namespace WaitHandleCaching
         private ConcurrentDictionary<TKey, Lazy<TWaitHandle>> handles;
         private Func<TKey, TWaitHandle> factory;
         private readonly bool removeOnSignal;
+        // Counts the waits in remove mode on each handle, so it is removed and disposed only once
+        // no thread waits on it. Also the lock for removing and disposing.
+        private readonly Dictionary<Lazy<TWaitHandle>, int> waiters = new Dictionary<Lazy<TWaitHandle>, int>();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
@@ -33,9 +37,8 @@ namespace WaitHandleCaching
         [SpecialName]
         public TWaitHandle GetItem(TKey key)
         {
-            // The key must be present; otherwise lazy is null and reading Value throws.
-            handles.TryGetValue(key, out Lazy<TWaitHandle> lazy);
-            return lazy.Value;
+            // A missing key gives null, as TryGet does.
+            return handles.TryGetValue(key, out Lazy<TWaitHandle> lazy) ? lazy.Value : null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -44,8 +47,8 @@ namespace WaitHandleCaching
             this.handles = new ConcurrentDictionary<TKey, Lazy<TWaitHandle>>();
             this.factory = o ?? throw new ArgumentNullException(LicenseValidation.LicenseChecker.LookupString(138));
             this.removeOnSignal = removeOnSignal;
-            // The mode is fixed at construction. With removeOnSignal, a handle serves one wait or
-            // signal and is then removed and disposed.
+            // The mode is fixed at construction. With removeOnSignal, a handle serves one signal or
+            // the waits made on it until then, and is then removed and disposed.
             if (this.RemoveOnSignal())
             {
                 this.setSignal = new Func<TKey, bool>(this.SetAndRemove);
@@ -124,12 +127,17 @@ namespace WaitHandleCaching
         {
             // With no entry for the key this returns false and creates nothing, so a signal sent
             // before the matching wait is lost in this mode.
-            if (!this.handles.TryRemove(key, out var lazy))
-                return false;
-            // Set runs before the handle is disposed, and its result is what the caller gets.
-            var flag = lazy.Value.Set();
-            lazy.Value.DisposeSafely();
-            return flag;
+            lock (waiters)
+            {
+                if (!this.handles.TryRemove(key, out var lazy))
+                    return false;
+                // Set runs before the handle is disposed, and its result is what the caller gets. A
+                // handle that threads still wait on is disposed by the last of them.
+                var flag = lazy.Value.Set();
+                if (!waiters.ContainsKey(lazy))
+                    lazy.Value.DisposeSafely();
+                return flag;
+            }
         }
 
         /// <summary>
@@ -143,7 +151,12 @@ namespace WaitHandleCaching
         private bool WaitAndRemove(TKey key, int num)
         {
             bool flag = false;
-            Lazy<TWaitHandle> lazy1 = handles.GetOrAdd(key, new Lazy<TWaitHandle>(() => factory(key)));
+            Lazy<TWaitHandle> lazy1;
+            lock (waiters)
+            {
+                lazy1 = handles.GetOrAdd(key, new Lazy<TWaitHandle>(() => factory(key)));
+                waiters[lazy1] = (waiters.TryGetValue(lazy1, out var count) ? count : 0) + 1;
+            }
             try
             {
                 flag = lazy1.Value.WaitOne(num);
@@ -151,10 +164,18 @@ namespace WaitHandleCaching
             }
             finally
             {
-                // Runs after a timeout or exception too, removing and disposing whatever handle is
-                // stored under the key at that moment.
-                if (handles.TryRemove(key, out lazy1))
-                    lazy1.Value.DisposeSafely();
+                // Runs after a timeout or exception too. The last wait on the handle removes its
+                // entry, unless a signal already did, and disposes it; a newer handle stored under
+                // the key is left to its own waiters.
+                lock (waiters)
+                {
+                    if (--waiters[lazy1] == 0)
+                    {
+                        waiters.Remove(lazy1);
+                        ((ICollection<KeyValuePair<TKey, Lazy<TWaitHandle>>>)handles).Remove(new KeyValuePair<TKey, Lazy<TWaitHandle>>(key, lazy1));
+                        lazy1.Value.DisposeSafely();
+                    }
+                }
             }
         }
     }
