@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using AmbientScope;
 using LicenseValidation;
+using Networking.Http;
 using Requests;
 using Xunit;
 
@@ -100,6 +101,31 @@ namespace TeltaNo.Tests
                 await Assert.ThrowsAnyAsync<OperationCanceledException>(() => Send(request));
                 release.Set();
                 await answer;
+            }
+        }
+
+        [Fact]
+        public void PlainPoolKeepsCookiesOnceTheContainerIsSet()
+        {
+            // The shared handler takes the container only before its first request, so this runs
+            // in a domain of its own. The domain is not unloaded: under Mono, unloading it while
+            // other tests run breaks them.
+            var domain = AppDomain.CreateDomain("cookies", null, AppDomain.CurrentDomain.SetupInformation);
+            domain.DoCallBack(SendTwiceWithTheContainer);
+            Assert.Equal("kept=1", domain.GetData("cookie"));
+        }
+
+        private static void SendTwiceWithTheContainer()
+        {
+            HttpRequestSender.InitializeCookieContainer();
+            using (var server = new LoopbackServer())
+            {
+                var first = server.AnswerOnce(c => c.Response.Headers.Add("Set-Cookie", "kept=1"));
+                Send(new RequestBuilder(new Uri(server.Prefix))).Wait();
+                first.Wait();
+                var second = server.AnswerOnce(c => { });
+                Send(new RequestBuilder(new Uri(server.Prefix))).Wait();
+                AppDomain.CurrentDomain.SetData("cookie", second.Result.Headers["Cookie"]);
             }
         }
 

@@ -119,8 +119,10 @@ namespace Networking.Http
         public static void InitializeCookieContainer()
         {
             // HttpClientHandler rejects property changes once it has started sending, so this must
-            // run before any request goes through PlainHandler.
+            // run before any request goes through PlainHandler. The handler is built with cookies
+            // off, so they are turned on here for the container to be used.
             PlainHandler.CookieContainer = new CookieContainer();
+            PlainHandler.UseCookies = true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.AggressiveInlining)]
