@@ -83,15 +83,15 @@ namespace TeltaNo.BrowserOperator
         }
 
         /// <summary>
-        /// Expects exactly two space-separated integers, as in "120 30". A fractional part such as
-        /// "120.5" fails int.TryParse and becomes 0.
+        /// Expects exactly two space-separated numbers, as in "120 30". A fractional part such as
+        /// "120.5" is cut off, as parseInt does for the locations; text that is no number becomes 0.
         /// </summary>
         private Size GetSizeFrom(string o) {
             if (!string.IsNullOrEmpty(o)) {
                 var ary = o.Split(' ');
                 if (ary.Length == 2) {
-                    return new Size(int.TryParse(ary[0], out var x) ? x : 0,
-                        int.TryParse(ary[1], out var y) ? y : 0);
+                    return new Size(double.TryParse(ary[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var x) ? (int)x : 0,
+                        double.TryParse(ary[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var y) ? (int)y : 0);
                 }
             }
 
