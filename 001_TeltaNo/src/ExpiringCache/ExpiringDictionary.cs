@@ -208,10 +208,11 @@ namespace ExpiringCache
                 // instant.
                 DateTime now = DateTime.Now;
                 // ConcurrentDictionary allows removal while it is being enumerated. Entries added
-                // or removed concurrently may or may not be seen in this pass.
+                // or removed concurrently may or may not be seen in this pass. Only the expired
+                // entry itself is removed, not a fresh one inserted under its key meanwhile.
                 foreach (var item in dictionary)
                     if (item.Value.GetExpiration() < now)
-                        Remove(item.Key);
+                        ((ICollection<KeyValuePair<Key, CacheEntry<Value>>>)dictionary).Remove(item);
             }
         }
         /// <summary>
@@ -374,7 +375,7 @@ namespace ExpiringCache
                     return value == null ? false : true;
                 }
                 else
-                    Remove(key);
+                    ((ICollection<KeyValuePair<Key, CacheEntry<Value>>>)dictionary).Remove(new KeyValuePair<Key, CacheEntry<Value>>(key, i));
             }
             value = default(Value);
             return false;
@@ -392,8 +393,9 @@ namespace ExpiringCache
         /// </summary>
         private void StartUpdThread()
         {
-            // Each enable creates a new thread. IsBackground keeps it from holding the process
-            // open at exit.
+            // Each enable replaces the thread, stopping the one before. IsBackground keeps it from
+            // holding the process open at exit.
+            StopUpdThread();
             thread = new Thread(UpdThread);
             thread.IsBackground = true;
             thread.Start();
