@@ -49,7 +49,7 @@ namespace TeltaNo.Tests
         public void ParseCookiesTakesTheFirstPairThatIsNotReservedInAPiece()
         {
             var reserved = LicenseChecker.LookupString(1828);
-            var header = Pair(reserved.ToUpperInvariant() + "x", "1") + ", " + Pair("d", "4") + " " + Pair("e", "5");
+            var header = Pair(reserved.ToUpperInvariant(), "1") + ", " + Pair("d", "4") + " " + Pair("e", "5");
 
             var cookies = CookieHelper.ParseCookies(header);
 

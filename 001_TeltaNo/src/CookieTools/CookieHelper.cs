@@ -8,8 +8,7 @@ using LicenseValidation;
 namespace CookieTools
 {
     /// <summary>
-    /// Cookie strings are parsed into name/value pairs, skipping fields whose names begin with a
-    /// reserved prefix.
+    /// Cookie strings are parsed into name/value pairs, skipping fields whose names are reserved.
     /// </summary>
     internal static class CookieHelper
     {
@@ -161,9 +160,9 @@ namespace CookieTools
         {
             for (int i = 0; i < _reservedHeaderField.Length; i++)
             {
-                // This is a case-insensitive prefix match, so any name that begins with a reserved
-                // field counts as reserved.
-                if (header.StartsWith(_reservedHeaderField[i], StringComparison.OrdinalIgnoreCase))
+                // The whole name must match a reserved field, ignoring case, so a cookie whose name
+                // only begins with one is kept.
+                if (string.Equals(header, _reservedHeaderField[i], StringComparison.OrdinalIgnoreCase))
                     return true;
             }
             return false;

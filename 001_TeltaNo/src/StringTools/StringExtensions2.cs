@@ -49,13 +49,15 @@ namespace StringTools
         public static string Sha256Hash(this string o, Encoding encoding = null)
         {
             // Encoding defaults to UTF-8; a null input string throws from GetBytes.
-            return StringExtensions2.ToHexString(new SHA256CryptoServiceProvider().ComputeHash((encoding ?? Encoding.UTF8).GetBytes(o)));
+            using (var provider = new SHA256CryptoServiceProvider())
+                return StringExtensions2.ToHexString(provider.ComputeHash((encoding ?? Encoding.UTF8).GetBytes(o)));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string Sha512Hash(this string o, Encoding encoding = null)
         {
-            return StringExtensions2.ToHexString(new SHA512CryptoServiceProvider().ComputeHash((encoding ?? Encoding.UTF8).GetBytes(o)));
+            using (var provider = new SHA512CryptoServiceProvider())
+                return StringExtensions2.ToHexString(provider.ComputeHash((encoding ?? Encoding.UTF8).GetBytes(o)));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

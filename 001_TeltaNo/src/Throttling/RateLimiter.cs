@@ -197,9 +197,11 @@ namespace Throttling
 				{
 					return false;
 				}
+				// The token also cancels the wait for the lock. That wait stays outside the try, so a
+				// cancelled wait releases no lock it never took.
+				await asyncLock.WaitAsync(token).ConfigureAwait(continueOnCapturedContext: false);
 				try
 				{
-					await asyncLock.WaitAsync().ConfigureAwait(continueOnCapturedContext: false);
 					isRunning = true;
 					long start = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 					long elapsed = start - LastRunTicks;
