@@ -108,8 +108,7 @@ namespace TeltaNo.Tests
         public void PlainPoolKeepsCookiesOnceTheContainerIsSet()
         {
             // The shared handler takes the container only before its first request, so this runs
-            // in a domain of its own. The domain is not unloaded: under Mono, unloading it while
-            // other tests run breaks them.
+            // in a domain of its own, left loaded until the run ends.
             var domain = AppDomain.CreateDomain("cookies", null, AppDomain.CurrentDomain.SetupInformation);
             domain.DoCallBack(SendTwiceWithTheContainer);
             Assert.Equal("kept=1", domain.GetData("cookie"));
