@@ -10,10 +10,7 @@ namespace ControlTools
         public static void BeginInvokeOnUi(this Control o, Action action)
         {
             // The action is queued to the control's thread, from the UI thread as well as off it.
-            if (o.InvokeRequired)
-                o.BeginInvoke((Delegate) action);
-            else
-                o.BeginInvoke((Delegate) action);
+            o.BeginInvoke((Delegate) action);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
