@@ -2,11 +2,11 @@
 // part of these sources; this one returns the index as text and nothing else.
 using System.Globalization;
 
-namespace NuZXeS66k4LS5alVSg
+namespace App
 {
     internal static class Strings
     {
-        public static string sMYs9vWGBY(int n)
+        public static string LookupString(int n)
         {
             return n.ToString(CultureInfo.InvariantCulture);
         }

@@ -9,7 +9,7 @@ namespace Logging
         /// <summary>
         /// To unsubscribe, pass the same delegate that was added, or it will not be removed.
         /// </summary>
-        event Action<eZtak8Octl4q4PxMAPU.LogLevel, Logging2.Logger, String> MessageLogged;
+        event Action<LogLevel, Logging2.Logger, String> MessageLogged;
 
         /// <summary>
         /// Each level has overloads that take an exception, a message, or both.

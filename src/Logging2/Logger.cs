@@ -4,7 +4,6 @@ namespace Logging2 {
     using System.Globalization;
     using System.IO;
     using System.Linq;
-    using eZtak8Octl4q4PxMAPU;
     using LicenseValidation;
     using Logging;
 

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using App;
 using App.Logging;
 using App.Logging2;
-using NuqTIb30KEgMaptPE7;
-using NuZXeS66k4LS5alVSg;
 using Xunit;
 
 namespace TeltaNo.Tests
@@ -47,7 +46,7 @@ namespace TeltaNo.Tests
 
         private static string S(int index)
         {
-            return Strings.sMYs9vWGBY(index);
+            return Strings.LookupString(index);
         }
 
         private string FileOf(int level)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using eZtak8Octl4q4PxMAPU;
 using LicenseValidation;
 using Logging;
 using Xunit;

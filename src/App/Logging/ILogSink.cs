@@ -1,6 +1,5 @@
 using System;
 using App.Logging2;
-using NuqTIb30KEgMaptPE7;
 namespace App.Logging
 {
 	/// <summary>

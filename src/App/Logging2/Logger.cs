@@ -4,8 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using App.Logging;
-using NuqTIb30KEgMaptPE7;
-using NuZXeS66k4LS5alVSg;
 
 namespace App.Logging2
 {
@@ -21,9 +19,9 @@ namespace App.Logging2
 
         protected static readonly IReadOnlyDictionary<LogSender, LogTarget> Targets = new Dictionary<LogSender, LogTarget>
         {
-            { LogSender.Info, new LogTarget(Strings.sMYs9vWGBY(318)) },
-            { LogSender.Warning, new LogTarget(Strings.sMYs9vWGBY(332)) },
-            { LogSender.Error, new LogTarget(Strings.sMYs9vWGBY(482)) }
+            { LogSender.Info, new LogTarget(Strings.LookupString(318)) },
+            { LogSender.Warning, new LogTarget(Strings.LookupString(332)) },
+            { LogSender.Error, new LogTarget(Strings.LookupString(482)) }
         };
 
         private static readonly LinkedList<KeyValuePair<Func<LogSender, Logger, bool>, Action<LogSender, Logger, string>>> sGlobalHandlers =
@@ -56,13 +54,13 @@ namespace App.Logging2
             // The marker files are checked once, when the logger is built. Loggers are cached for
             // the process lifetime, so creating or deleting a marker later has no effect on them.
             // The Info marker wins when both markers exist.
-            if (File.Exists(Strings.sMYs9vWGBY(318)))
+            if (File.Exists(Strings.LookupString(318)))
             {
                 MinimumLevel = LogSender.Info;
                 return;
             }
 
-            if (File.Exists(Strings.sMYs9vWGBY(332)))
+            if (File.Exists(Strings.LookupString(332)))
             {
                 MinimumLevel = LogSender.Warning;
                 return;
@@ -96,7 +94,7 @@ namespace App.Logging2
             // Prevent more than one context being created for the same source (FullName) in different 
             // threads.
             if (componentName == null)
-                throw new ArgumentNullException(Strings.sMYs9vWGBY(344));
+                throw new ArgumentNullException(Strings.LookupString(344));
             Logger ret = null;
 
             lock (Loggers)
@@ -126,7 +124,7 @@ namespace App.Logging2
                                       Action<LogSender, Logger, string> handler)
         {
             if (handler == null)
-                throw new ArgumentNullException(Strings.sMYs9vWGBY(356));
+                throw new ArgumentNullException(Strings.LookupString(356));
             // Entries run in the order they were added. Duplicates are kept, and each one runs.
             lock (sGlobalHandlers)
                 sGlobalHandlers.AddLast(new KeyValuePair<Func<LogSender, Logger, bool>, Action<LogSender, Logger, string>>(gateCondition, handler));
@@ -208,7 +206,7 @@ namespace App.Logging2
         {
             // A null exception concatenates as empty text. The timestamp is formatted with the
             // current culture.
-            var o = DateTime.Now.ToString(Strings.sMYs9vWGBY(372), CultureInfo.CurrentCulture) + Strings.sMYs9vWGBY(422) + Category + Strings.sMYs9vWGBY(422) + msg + Strings.sMYs9vWGBY(312) + (e != null ? e.ToString() : null);
+            var o = DateTime.Now.ToString(Strings.LookupString(372), CultureInfo.CurrentCulture) + Strings.LookupString(422) + Category + Strings.LookupString(422) + msg + Strings.LookupString(312) + (e != null ? e.ToString() : null);
             return o;
         }
 
@@ -247,10 +245,10 @@ namespace App.Logging2
                             // relative to the working directory. The date text is part of the file
                             // name, so a new file starts whenever that formatted date changes.
                             File.AppendAllText(Path.Combine(dbg.Directory,
-                                                                   Strings.sMYs9vWGBY(428) +
-                                                                   dbg.Name + Strings.sMYs9vWGBY(440) +
-                                                                   DateTime.Now.ToString(Strings.sMYs9vWGBY(446)) + Strings.sMYs9vWGBY(470)),
-                                                      FormattedString + Strings.sMYs9vWGBY(158));
+                                                                   Strings.LookupString(428) +
+                                                                   dbg.Name + Strings.LookupString(440) +
+                                                                   DateTime.Now.ToString(Strings.LookupString(446)) + Strings.LookupString(470)),
+                                                      FormattedString + Strings.LookupString(158));
                         }
                         catch (DirectoryNotFoundException)
                         {
@@ -260,10 +258,10 @@ namespace App.Logging2
                                 // failure drops the line silently.
                                 Directory.CreateDirectory(dbg.Directory);
                                 File.AppendAllText(Path.Combine(dbg.Directory,
-                                                                        Strings.sMYs9vWGBY(428) +
-                                                                        dbg.Name + Strings.sMYs9vWGBY(440) +
-                                                                        DateTime.Now.ToString(Strings.sMYs9vWGBY(446)) + Strings.sMYs9vWGBY(470)),
-                                                        FormattedString + Strings.sMYs9vWGBY(158));
+                                                                        Strings.LookupString(428) +
+                                                                        dbg.Name + Strings.LookupString(440) +
+                                                                        DateTime.Now.ToString(Strings.LookupString(446)) + Strings.LookupString(470)),
+                                                        FormattedString + Strings.LookupString(158));
                             }
                             catch
                             {

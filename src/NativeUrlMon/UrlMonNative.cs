@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace QrwOiHnbAgLbhDtZQWG
+namespace NativeUrlMon
 {
     internal static class UrlMonNative
     {

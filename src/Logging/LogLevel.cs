@@ -1,4 +1,4 @@
-namespace eZtak8Octl4q4PxMAPU
+namespace Logging
 {
     /// <summary>
     /// Levels rise in severity, so a threshold admits itself and every level after it.

@@ -1,4 +1,4 @@
-namespace NuqTIb30KEgMaptPE7
+namespace App.Logging
 {
 	/// <summary>
 	/// Levels rise in severity, so a threshold admits itself and every level after it.
