@@ -6,7 +6,7 @@ namespace AttributeHelpers
 {
     internal static class AttributeExtensions
     {
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static TAttribute GetAttribute<TAttribute>(this object value) where TAttribute : Attribute
         {
             // Reads attributes declared on the value's runtime type, not on a member. Inherit
@@ -23,7 +23,7 @@ namespace AttributeHelpers
             return attributes[0] as TAttribute;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static TAttribute GetEnumAttribute<TAttribute>(this Enum value) where TAttribute : Attribute
         {
             // Looks up the enum field named by ToString. An undefined number or a flags
@@ -40,7 +40,7 @@ namespace AttributeHelpers
             return attributes[0] as TAttribute;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetDescription(this object value)
         {
             // Null when the type has no DescriptionAttribute. For an enum value this reads the
@@ -48,7 +48,7 @@ namespace AttributeHelpers
             return value.GetAttribute<DescriptionAttribute>()?.Description;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetEnumDescription(this Enum value)
         {
             return value.GetEnumAttribute<DescriptionAttribute>()?.Description;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -17,7 +18,7 @@ namespace Compression
         private static readonly Encoding DefaultEncoding;
         private static readonly byte[] EmptyBytes;
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] CompressToBytes(string text, CompressionLevel level = CompressionLevel.Fastest, Encoding encoding = null)
         {
             if(string.IsNullOrEmpty(text))
@@ -31,7 +32,7 @@ namespace Compression
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CompressToStream(string text, Stream stream, CompressionLevel level = CompressionLevel.Fastest, Encoding encoding = null)
         {
             if(string.IsNullOrEmpty(text))
@@ -52,7 +53,7 @@ namespace Compression
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] CompressBytes(byte[] data, CompressionLevel level = CompressionLevel.Fastest)
         {
             // Only null maps to an empty result. A zero-length array still produces a GZip header
@@ -66,7 +67,7 @@ namespace Compression
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CompressBytesToStream(byte[] data, Stream stream, CompressionLevel level = CompressionLevel.Fastest)
         {
             if(data == null)
@@ -79,7 +80,7 @@ namespace Compression
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<byte[]> CompressTextAsync(string text, CompressionLevel level = CompressionLevel.Fastest, Encoding encoding = null, CancellationToken token = default(CancellationToken))
         {
             if(string.IsNullOrEmpty(text))
@@ -93,7 +94,7 @@ namespace Compression
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task CompressTextToStreamAsync(string text, Stream stream, CompressionLevel level = CompressionLevel.Fastest, Encoding encoding = null, CancellationToken token = default(CancellationToken))
         {
             if(string.IsNullOrEmpty(text))
@@ -107,7 +108,7 @@ namespace Compression
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<byte[]> CompressBytesAsync(byte[] data, CompressionLevel level = CompressionLevel.Fastest, CancellationToken token = default(CancellationToken))
         {
             if(data == null)
@@ -119,7 +120,7 @@ namespace Compression
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task CompressBytesToStreamAsync(byte[] data, Stream stream, CompressionLevel level = CompressionLevel.Fastest, CancellationToken token = default(CancellationToken))
         {
             if(data == null)
@@ -132,7 +133,7 @@ namespace Compression
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] DecompressBytes(byte[] data, int blockSize = 8192)
         {
             if(data == null)
@@ -147,7 +148,7 @@ namespace Compression
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void DecompressBytesToStream(byte[] data, Stream outStream, int blockSize = 8192)
         {
             // Null data returns before outStream is checked, so a null outStream throws only when
@@ -160,7 +161,7 @@ namespace Compression
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void DecompressStream(Stream inStream, Stream outStream, int blockSize = 8192)
         {
             if(inStream == null)
@@ -186,7 +187,7 @@ namespace Compression
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] DecompressBase64(string base64String)
         {
             if(string.IsNullOrEmpty(base64String))
@@ -196,14 +197,14 @@ namespace Compression
             return DecompressBytes(Convert.FromBase64String(base64String));
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string DecompressBase64ToText(string base64String, Encoding encoding = null)
         {
             // Null or empty Base64 yields an empty byte array, which decodes to an empty string.
             return (encoding ?? DefaultEncoding).GetString(DecompressBase64(base64String));
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string DecompressToText(byte[] data, Encoding encoding = null)
         {
             if(data == null)
@@ -211,7 +212,7 @@ namespace Compression
             return (encoding ?? DefaultEncoding).GetString(DecompressBytes(data));
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<byte[]> DecompressBytesAsync(byte[] data, int blockSize = 8192, CancellationToken token = default(CancellationToken))
         {
             if(data == null)
@@ -226,7 +227,7 @@ namespace Compression
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task DecompressBytesToStreamAsync(byte[] data, Stream outStream, int blockSize = 8192, CancellationToken token = default(CancellationToken))
         {
             if(data == null)
@@ -237,7 +238,7 @@ namespace Compression
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task DecompressStreamAsync(Stream inStream, Stream outStream, int blockSize = 8192, CancellationToken token = default(CancellationToken))
         {
             if(inStream == null)
@@ -260,7 +261,7 @@ namespace Compression
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<byte[]> DecompressBase64Async(string base64String, CancellationToken token = default(CancellationToken))
         {
             if(string.IsNullOrEmpty(base64String))
@@ -268,7 +269,7 @@ namespace Compression
             return await DecompressBytesAsync(Convert.FromBase64String(base64String), 8192, token).ConfigureAwait(false);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<string> DecompressBase64ToTextAsync(string base64String, Encoding encoding = null, CancellationToken token = default(CancellationToken))
         {
             Encoding encode = encoding ?? DefaultEncoding;
@@ -276,7 +277,7 @@ namespace Compression
             return encode.GetString(bytes);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<string> DecompressToTextAsync(byte[] data, Encoding encoding = null, CancellationToken token = default(CancellationToken))
         {
             if(data == null)
@@ -287,7 +288,7 @@ namespace Compression
             return encode.GetString(bytes);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         static GZipHelper()
         {
             // Encoding.UTF8 is used whenever a caller passes null, for both compressing and

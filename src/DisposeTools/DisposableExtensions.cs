@@ -5,7 +5,7 @@ namespace DisposeTools
 {
     internal static class DisposableExtensions
     {
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void DisposeSafely(this IDisposable o)
         {
             // A null receiver is ignored and any exception thrown by Dispose is swallowed, so this

@@ -11,7 +11,7 @@ namespace TaskExtensions
         /// <summary>
         /// The empty body discards the task: it is neither awaited nor are its exceptions observed.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Forget(this Task task)
         {
         }

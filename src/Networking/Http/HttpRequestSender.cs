@@ -78,18 +78,18 @@ namespace Networking.Http
         #endregion
 
         #region HttpClient
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task<HttpResponseMessage> SendAsync(Messaging.IRequestSpec request)
         {
             return await SendAsync(request, HttpCompletionOption.ResponseContentRead, CancellationToken.None).ConfigureAwait(false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task<HttpResponseMessage> SendAsync(Messaging.IRequestSpec request, CancellationToken token)
         {
             return await SendAsync(request, HttpCompletionOption.ResponseContentRead, token).ConfigureAwait(false);
         }
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task<HttpResponseMessage> SendAsync(Messaging.IRequestSpec request, HttpCompletionOption completionOption)
         {
             return await SendAsync(request, completionOption, CancellationToken.None).ConfigureAwait(false);
@@ -125,7 +125,7 @@ namespace Networking.Http
             PlainHandler.UseCookies = true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static HttpClientHandler CreateRedirectHandler()
         {
             // The same settings as the plain handler, except that it follows up to 20 redirects.
@@ -134,7 +134,7 @@ namespace Networking.Http
             handler.MaxAutomaticRedirections = 20;
             return handler;
         }
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static HttpClientHandler CreatePlainHandler()
         {
             return new HttpClientHandler
@@ -144,7 +144,7 @@ namespace Networking.Http
                 AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate
             };
         }
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         static void SetHeader(HttpRequestHeaders o, string name, string value)
         {
             // A null or empty value leaves the header as it was.

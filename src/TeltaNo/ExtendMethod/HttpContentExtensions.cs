@@ -13,7 +13,7 @@ namespace TeltaNo.ExtendMethod
 {
     internal static class HttpContentExtensions
     {
-        [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<byte[]> ReadTaskBytesAsync(this Task<HttpResponseMessage> requestTask)
         {
             // The status code is never checked, so an error response's body is returned like any
@@ -21,7 +21,7 @@ namespace TeltaNo.ExtendMethod
             return await (await requestTask.ConfigureAwait(false)).Content.ReadAsByteArrayAsync().ConfigureAwait(false);
         }
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<HttpResult<byte[]>> ReadTaskBytesResultAsync(this Task<HttpResponseMessage> requestTask)
         {
             HttpResult<byte[]> result = new HttpResult<byte[]>();
@@ -40,13 +40,13 @@ namespace TeltaNo.ExtendMethod
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<T> ReadTaskValueAsync<T>(this Task<HttpResponseMessage> requestTask)
         {
             return await (await requestTask.ConfigureAwait(false)).ReadContentValueAsync<T>().ConfigureAwait(false);
         }
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<HttpResult<T>> ReadTaskValueResultAsync<T>(this Task<HttpResponseMessage> requestTask)
         {
             HttpResult<T> result = new HttpResult<T>();
@@ -72,13 +72,13 @@ namespace TeltaNo.ExtendMethod
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<JObject> ReadTaskJsonAsync(this Task<HttpResponseMessage> requestTask)
         {
             return await (await requestTask.ConfigureAwait(false)).ReadContentJsonAsync().ConfigureAwait(false);
         }
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<HttpResult<JObject>> ReadTaskJsonResultAsync(this Task<HttpResponseMessage> requestTask)
         {
             HttpResult<JObject> result = new HttpResult<JObject>();
@@ -102,13 +102,13 @@ namespace TeltaNo.ExtendMethod
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<string> ReadTaskStringAsync(this Task<HttpResponseMessage> requestTask)
         {
             return await (await requestTask.ConfigureAwait(false)).Content.ReadAsStringAsync().ConfigureAwait(false);
         }
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<HttpResult<string>> ReadTaskStringResultAsync(this Task<HttpResponseMessage> requestTask)
         {
             HttpResult<string> result = new HttpResult<string>();
@@ -126,7 +126,7 @@ namespace TeltaNo.ExtendMethod
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetResponseCookies(this HttpResponseMessage responseMessage)
         {
             // An absent header gives an empty string, never null. Several values are joined with
@@ -138,13 +138,13 @@ namespace TeltaNo.ExtendMethod
             return string.Join(LicenseChecker.LookupString(354), values);
         }
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<byte[]> ReadContentBytesAsync(this HttpResponseMessage responseMessage)
         {
             return await responseMessage.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
         }
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<T> ReadContentValueAsync<T>(this HttpResponseMessage responseMessage)
         {
             string text = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -158,7 +158,7 @@ namespace TeltaNo.ExtendMethod
         }
 
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<JObject> ReadContentJsonAsync(this HttpResponseMessage responseMessage)
         {
             string text = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -170,7 +170,7 @@ namespace TeltaNo.ExtendMethod
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<string> ReadContentStringAsync(this HttpResponseMessage responseMessage)
         {
             return await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
