@@ -272,9 +272,8 @@ namespace Compression
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static async Task<string> DecompressBase64ToTextAsync(string base64String, Encoding encoding = null, CancellationToken token = default(CancellationToken))
         {
-            Encoding encode = encoding ?? DefaultEncoding;
             byte[] bytes = await DecompressBase64Async(base64String, token).ConfigureAwait(false);
-            return encode.GetString(bytes);
+            return (encoding ?? DefaultEncoding).GetString(bytes);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -282,10 +281,9 @@ namespace Compression
         {
             if(data == null)
                 return string.Empty;
-            Encoding encode = encoding ?? DefaultEncoding;
             byte[] bytes = await DecompressBytesAsync(data, 8192, token).ConfigureAwait(false);
 
-            return encode.GetString(bytes);
+            return (encoding ?? DefaultEncoding).GetString(bytes);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

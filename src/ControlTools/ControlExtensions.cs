@@ -10,7 +10,7 @@ namespace ControlTools
         public static void BeginInvokeOnUi(this Control o, Action action)
         {
             // The action is queued to the control's thread, from the UI thread as well as off it.
-            o.BeginInvoke((Delegate) action);
+            o.BeginInvoke(action);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -19,7 +19,7 @@ namespace ControlTools
             // Blocks until the action has run on the control's thread; exceptions from the action
             // reach the caller.
             if (o.InvokeRequired)
-                o.Invoke((Delegate) action);
+                o.Invoke(action);
             else
                 action();
         }
@@ -28,7 +28,7 @@ namespace ControlTools
         public static void InvokeOnUiContainer(this ContainerControl o, Action action)
         {
             if (o.InvokeRequired)
-                o.Invoke((Delegate) action);
+                o.Invoke(action);
             else
                 action();
         }
@@ -48,7 +48,7 @@ namespace ControlTools
                     // this check and the call.
                     if (o.Disposing || o.IsDisposed)
                         return;
-                    o.BeginInvoke((Delegate) action);
+                    o.BeginInvoke(action);
                 }
                 catch (Exception)
                 {
@@ -59,7 +59,7 @@ namespace ControlTools
                 try
                 {
                     // Queued to the UI thread, like the call from another thread.
-                    o.BeginInvoke((Delegate) action);
+                    o.BeginInvoke(action);
                 }
                 catch (Exception)
                 {
@@ -78,7 +78,7 @@ namespace ControlTools
                 {
                     if (o.Disposing || o.IsDisposed)
                         return;
-                    o.Invoke((Delegate) action);
+                    o.Invoke(action);
                 }
                 catch (Exception)
                 {
@@ -111,7 +111,7 @@ namespace ControlTools
                 {
                     if (o.Disposing || o.IsDisposed)
                         return;
-                    o.Invoke((Delegate) action);
+                    o.Invoke(action);
                 }
                 catch (Exception)
                 {

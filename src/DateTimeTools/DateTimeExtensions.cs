@@ -10,7 +10,7 @@ namespace DateTimeTools
         public static string ToLocalizedString(this System.DateTime o)
         {
             // Uses the current thread's culture, so the text differs between user locales.
-            return o.ToString(LicenseValidation.LicenseChecker.LookupString(58), (IFormatProvider) DateTimeFormatInfo.CurrentInfo);
+            return o.ToString(LicenseValidation.LicenseChecker.LookupString(58), DateTimeFormatInfo.CurrentInfo);
         }
     }
 }

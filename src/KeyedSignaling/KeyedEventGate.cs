@@ -179,7 +179,6 @@ namespace KeyedSignaling
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool WaitAndRemoveEvent(TKey key, int timeout)
         {
-            bool result = false;
             // Creating the event here lets a waiter register before the key is ever signalled.
             Lazy<ManualResetEventSlim> lazyEvent;
             lock (_waiters)
@@ -189,7 +188,7 @@ namespace KeyedSignaling
             }
             try
             {
-                result = lazyEvent.Value.Wait(timeout);
+                return lazyEvent.Value.Wait(timeout);
             }
             finally
             {
@@ -206,7 +205,6 @@ namespace KeyedSignaling
                     }
                 }
             }
-            return result;
         }
     }
 }

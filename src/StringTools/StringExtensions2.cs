@@ -32,7 +32,7 @@ namespace StringTools
             // A string target returns the input unchanged. Other types are converted with the
             // invariant culture, so results do not depend on the user's locale; unconvertible text
             // throws.
-            return (object) o is TResult ? (TResult) (object) o : (TResult) Convert.ChangeType((object) o, typeof (TResult), (IFormatProvider) CultureInfo.InvariantCulture);
+            return o is TResult ? (TResult) (object) o : (TResult) Convert.ChangeType(o, typeof (TResult), CultureInfo.InvariantCulture);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -41,8 +41,8 @@ namespace StringTools
             // For string targets, null and empty input are returned as they are; for other targets
             // both become null instead of a conversion error.
             if (targetType.Equals(typeof (string)))
-                return (object) o;
-            return string.IsNullOrEmpty(o) ? (object) null : Convert.ChangeType((object) o, targetType, (IFormatProvider) CultureInfo.InvariantCulture);
+                return o;
+            return string.IsNullOrEmpty(o) ? null : Convert.ChangeType(o, targetType, CultureInfo.InvariantCulture);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -66,7 +66,7 @@ namespace StringTools
             // Capacity assumes two characters per byte, e.g. 64 for a 32-byte SHA-256 digest.
             StringBuilder stringBuilder = new StringBuilder(o.Length * 2);
             foreach (byte num in o)
-                stringBuilder.Append(num.ToString(LicenseValidation.LicenseChecker.LookupString(100), (IFormatProvider) CultureInfo.InvariantCulture));
+                stringBuilder.Append(num.ToString(LicenseValidation.LicenseChecker.LookupString(100), CultureInfo.InvariantCulture));
             return stringBuilder.ToString();
         }
     }

@@ -16,14 +16,14 @@ namespace TypeTools
         {
             TypeExtensions.TypeMatcher matcher = new TypeExtensions.TypeMatcher();
             matcher.TargetType = targetType;
-            if ((object) o == null)
+            if (o == null)
                 throw new ArgumentNullException(LicenseValidation.LicenseChecker.LookupString(108));
-            if ((object) matcher.TargetType == null)
+            if (matcher.TargetType == null)
                 throw new ArgumentNullException(LicenseValidation.LicenseChecker.LookupString(120));
-            if (Enumerable.Any<System.Type>((IEnumerable<System.Type>) o.GetInterfaces(), new Func<System.Type, bool>(matcher.Matches)))
+            if (o.GetInterfaces().Any(matcher.Matches))
                 return true;
             // Walks o and then its base classes, stopping before object.
-            for (; (object) o != null && (object) o != (object) typeof (object); o = o.BaseType)
+            for (; o != null && o != typeof (object); o = o.BaseType)
             {
                 if (matcher.Matches(o))
                     return true;

@@ -44,8 +44,7 @@ namespace UserAgentProfiles
         {
             // The fixed suffix comes back about half the time; the other half gives an empty
             // string.
-            int v = _random.Next(2);
-            if (v == 1)
+            if (_random.Next(2) == 1)
             {
                 return string.Empty;
             }

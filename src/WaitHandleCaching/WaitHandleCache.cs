@@ -51,23 +51,23 @@ namespace WaitHandleCaching
             // the waits made on it until then, and is then removed and disposed.
             if (this.RemoveOnSignal())
             {
-                this.setSignal = new Func<TKey, bool>(this.SetAndRemove);
-                this.waitForSignal = new Func<TKey, int, bool>(this.WaitAndRemove);
+                this.setSignal = this.SetAndRemove;
+                this.waitForSignal = this.WaitAndRemove;
                 return;
             }
-            this.setSignal = new Func<TKey, bool>(this.SetWithoutRemove);
-            this.waitForSignal = new Func<TKey, int, bool>(this.WaitWithoutRemove);
+            this.setSignal = this.SetWithoutRemove;
+            this.waitForSignal = this.WaitWithoutRemove;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose()
         {
-            this.factory = (Func<TKey, TWaitHandle>) null;
+            this.factory = null;
             // Entries are copied out and the map is cleared before disposal. Reading Value creates
             // any handle that was not yet built, only so it can be disposed.
             var array = this.handles.ToArray();
             this.handles.Clear();
-            this.handles = (ConcurrentDictionary<TKey, Lazy<TWaitHandle>>) null;
+            this.handles = null;
             foreach (var keyValuePair in array)
                 keyValuePair.Value.Value.DisposeSafely();
         }
@@ -150,7 +150,6 @@ namespace WaitHandleCaching
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool WaitAndRemove(TKey key, int num)
         {
-            bool flag = false;
             Lazy<TWaitHandle> lazy1;
             lock (waiters)
             {
@@ -159,8 +158,7 @@ namespace WaitHandleCaching
             }
             try
             {
-                flag = lazy1.Value.WaitOne(num);
-                return flag;
+                return lazy1.Value.WaitOne(num);
             }
             finally
             {

@@ -206,8 +206,7 @@ namespace App.Logging2
         {
             // A null exception concatenates as empty text. The timestamp is formatted with the
             // current culture.
-            var o = DateTime.Now.ToString(Strings.LookupString(372), CultureInfo.CurrentCulture) + Strings.LookupString(422) + Category + Strings.LookupString(422) + msg + Strings.LookupString(312) + (e != null ? e.ToString() : null);
-            return o;
+            return DateTime.Now.ToString(Strings.LookupString(372), CultureInfo.CurrentCulture) + Strings.LookupString(422) + Category + Strings.LookupString(422) + msg + Strings.LookupString(312) + (e != null ? e.ToString() : null);
         }
 
         /// <summary>

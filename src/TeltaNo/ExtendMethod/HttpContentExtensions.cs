@@ -27,10 +27,9 @@ namespace TeltaNo.ExtendMethod
             HttpResult<byte[]> result = new HttpResult<byte[]>();
             try
             {
-                HttpResponseMessage response = await requestTask.ConfigureAwait(false);
                 // The response is stored before the body is read, so a failed read still leaves
                 // the status and headers available to the caller.
-                result.response = response;
+                result.response = await requestTask.ConfigureAwait(false);
                 result.responseData = await result.response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
             }
             catch (Exception ex)
@@ -52,8 +51,7 @@ namespace TeltaNo.ExtendMethod
             HttpResult<T> result = new HttpResult<T>();
             try
             {
-                HttpResponseMessage response = await requestTask.ConfigureAwait(false);
-                result.response = response;
+                result.response = await requestTask.ConfigureAwait(false);
                 string text = await result.response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 // The raw text is stored before parsing, so a body that fails to deserialize can
                 // still be inspected next to the stored error.
@@ -84,8 +82,7 @@ namespace TeltaNo.ExtendMethod
             HttpResult<JObject> result = new HttpResult<JObject>();
             try
             {
-                HttpResponseMessage response = await requestTask.ConfigureAwait(false);
-                result.response = response;
+                result.response = await requestTask.ConfigureAwait(false);
                 string text = await result.response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 result.content = text;
                 // An empty body leaves responseData null with no error. A body whose top level is
@@ -114,8 +111,7 @@ namespace TeltaNo.ExtendMethod
             HttpResult<string> result = new HttpResult<string>();
             try
             {
-                HttpResponseMessage response = await requestTask.ConfigureAwait(false);
-                result.response = response;
+                result.response = await requestTask.ConfigureAwait(false);
                 // Both fields hold the same string.
                 result.responseData = result.content = await result.response.Content.ReadAsStringAsync().ConfigureAwait(false);
             }
