@@ -139,7 +139,7 @@ namespace KeyedSignaling
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool Wait(TKey key, int timeout = -1)
+        public bool Wait(TKey key, int timeout = Timeout.Infinite)
         {
             return _waitFunc(key, timeout);
         }

@@ -93,7 +93,7 @@ namespace KeyedStore
         [MethodImpl(MethodImplOptions.NoInlining)]
         public TValue Wait2(TKey key)
         {
-            return WaitCore(key, -1, CancellationToken.None);
+            return WaitCore(key, Timeout.Infinite, CancellationToken.None);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -105,7 +105,7 @@ namespace KeyedStore
         [MethodImpl(MethodImplOptions.NoInlining)]
         public TValue WaitWithToken(TKey key, CancellationToken cancellationToken)
         {
-            return WaitCore(key, -1, cancellationToken);
+            return WaitCore(key, Timeout.Infinite, cancellationToken);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -15,7 +15,7 @@ namespace ParallelAsyncExtensions
             this IEnumerable<TItem> list,
             Func<TItem, CancellationToken, Task<TResult>> task)
         {
-            await list.ProcessCollectAsync(Environment.ProcessorCount * 2, -1, task, null,
+            await list.ProcessCollectAsync(Environment.ProcessorCount * 2, Timeout.Infinite, task, null,
                 CancellationToken.None).ConfigureAwait(false);
         }
 
@@ -24,7 +24,7 @@ namespace ParallelAsyncExtensions
             this IEnumerable<TItem> list, int count,
             Func<TItem, CancellationToken, Task<TResult>> task)
         {
-            await list.ProcessCollectAsync(count, -1, task, null, CancellationToken.None).ConfigureAwait(false);
+            await list.ProcessCollectAsync(count, Timeout.Infinite, task, null, CancellationToken.None).ConfigureAwait(false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -33,7 +33,7 @@ namespace ParallelAsyncExtensions
             Func<TItem, CancellationToken, Task<TResult>> task,
             CancellationToken token)
         {
-            await list.ProcessCollectAsync(count, -1, task, null, token).ConfigureAwait(false);
+            await list.ProcessCollectAsync(count, Timeout.Infinite, task, null, token).ConfigureAwait(false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

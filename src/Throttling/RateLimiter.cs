@@ -107,7 +107,7 @@ namespace Throttling
 							// If the clock moved back, elapsed is negative and the wait exceeds
 							// interval. For example, interval 500 and elapsed -200 give 700, so
 							// the next check limits the sleep to 500.
-							int wait = (int)((interval - elapsed) & 0x7FFFFFFFL);
+							int wait = (int)((interval - elapsed) & int.MaxValue);
 							if (wait > interval)
 							{
 								// Start moves to the planned end of the sleep, so the midpoint
@@ -211,7 +211,7 @@ namespace Throttling
 						{
 							return false;
 						}
-						int wait = (int)((interval - elapsed) & 0x7FFFFFFFL);
+						int wait = (int)((interval - elapsed) & int.MaxValue);
 						if (wait > interval)
 						{
 							start += interval;

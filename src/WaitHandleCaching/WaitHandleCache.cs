@@ -117,7 +117,7 @@ namespace WaitHandleCaching
         public bool WaitForSignalWithTimeout(TKey key, TimeSpan o) => this.waitForSignal(key, (int) o.TotalMilliseconds);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool WaitForSignal(TKey key, int o = -1) => this.waitForSignal(key, o);
+        public bool WaitForSignal(TKey key, int o = Timeout.Infinite) => this.waitForSignal(key, o);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool SetWithoutRemove(TKey key) => this.handles.TryGetValue(key, out var lazy) && lazy.Value.Set();
