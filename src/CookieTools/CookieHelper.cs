@@ -125,9 +125,9 @@ namespace CookieTools
                 {
                     // A piece can hold several tokens separated by commas or spaces. Only the
                     // first non-reserved pair is returned.
-                    var squence = kv.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    var sequence = kv.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     var temp = new Dictionary<string, string>();
-                    foreach (var item in squence)
+                    foreach (var item in sequence)
                     {
                         var i = item.IndexOf(LicenseChecker.LookupString(1756), StringComparison.OrdinalIgnoreCase);
                         // Requiring i > 0 rejects tokens with nothing before the separator. The

@@ -196,10 +196,10 @@ namespace Defaults
         /// <summary>
         /// 释放一组可释放对象
         /// </summary>
-        private void DisposeAll(IEnumerable<Networking.Core.IHttpSender> oo)
+        private void DisposeAll(IEnumerable<Networking.Core.IHttpSender> senders)
         {
             // If one sender's Dispose throws, the rest of that set are not disposed.
-            foreach (var client in oo)
+            foreach (var client in senders)
             {
                 client.Dispose();
             }

@@ -464,7 +464,7 @@ namespace ExpiringCache
             /// <summary>
             /// 值
             /// </summary>
-            private I C;
+            private I Data;
             /// <summary>
             /// 获取过期时间
             /// </summary>
@@ -487,24 +487,24 @@ namespace ExpiringCache
             /// <returns></returns>
             public I GetValue()
             {
-                return C;
+                return Data;
             }
             /// <summary>
             /// 设置数据
             /// </summary>
-            /// <param name="c"></param>
-            public void SetValue(I c)
+            /// <param name="data"></param>
+            public void SetValue(I data)
             {
-                C = c;
+                Data = data;
             }
             /// <summary>
             /// 构造方法
             /// </summary>
-            /// <param name="i"></param>
+            /// <param name="data"></param>
             /// <param name="expireMillisecond"></param>
-            public CacheEntry(I i, int expireMillisecond)
+            public CacheEntry(I data, int expireMillisecond)
             {
-                SetValue(i);
+                SetValue(data);
                 // -1 maps to DateTime.MaxValue, which the current time never exceeds, so the entry
                 // never expires. Any other negative value gives a past time, so the entry is
                 // already expired.

@@ -18,13 +18,13 @@ namespace FormEncoding
         /// <summary>
         /// Media type for form data.
         /// </summary>
-        public static readonly string EmptyText = "application/x-www-form-urlencoded";
+        public static readonly string FormMediaType = "application/x-www-form-urlencoded";
 
         private static readonly byte[] EmptyBytes = new byte[] { };
 
         public ObjectFormContent(object o) : base(GetContentBytes(o))
         {
-            Headers.ContentType = new MediaTypeHeaderValue(EmptyText);
+            Headers.ContentType = new MediaTypeHeaderValue(FormMediaType);
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace IniFiles
         /// <summary>
         /// Returns the cookie header for the url, or an empty string when it has no cookie.
         /// </summary>
-        public static string ReadSectionNames(string url)
+        public static string ReadCookies(string url)
         {
             uint size = 1024;
             var data = new StringBuilder((int)size);
@@ -42,7 +42,7 @@ namespace IniFiles
         /// Writes each name and value of the cookie header for the url. Reserved fields such as the
         /// path or the expiry are not written.
         /// </summary>
-        public static void WriteEntries(string url, string cookie)
+        public static void WriteCookies(string url, string cookie)
         {
             foreach (var item in CookieHelper.ParseCookies(cookie))
             {

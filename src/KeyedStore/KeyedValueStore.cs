@@ -91,7 +91,7 @@ namespace KeyedStore
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public TValue Wait2(TKey key)
+        public TValue Wait(TKey key)
         {
             return WaitCore(key, Timeout.Infinite, CancellationToken.None);
         }

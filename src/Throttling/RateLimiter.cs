@@ -21,7 +21,7 @@ namespace Throttling
 
 		public int Interval { get; set; }
 
-		public long LastRunTicks
+		public long LastRunMilliseconds
 		{
 			get
 			{
@@ -54,7 +54,7 @@ namespace Throttling
 		public void ResetLastRun()
 		{
 			// Zero makes elapsed equal to the current Unix time, so the next run starts at once.
-			LastRunTicks = 0L;
+			LastRunMilliseconds = 0L;
 		}
 
 		public bool TryExecute(Action action)
@@ -97,7 +97,7 @@ namespace Throttling
 					{
 						isRunning = true;
 						long start = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-						long elapsed = start - LastRunTicks;
+						long elapsed = start - LastRunMilliseconds;
 						if (elapsed < interval)
 						{
 							if (isIgnore)
@@ -126,7 +126,7 @@ namespace Throttling
 						// Stamps the midpoint of the run, not its end, so the next run may start
 						// earlier. With start 1000 and end 1200 this is 1100, and with a 500 ms
 						// interval the next run is due at 1600.
-						LastRunTicks = end - (end - start) / 2;
+						LastRunMilliseconds = end - (end - start) / 2;
 					}
 					catch (Exception)
 					{
@@ -139,8 +139,8 @@ namespace Throttling
 					return true;
 				}
 			}
-			// With no positive interval, runs take no lock, skip the timing and leave LastRunTicks
-			// as it is.
+			// With no positive interval, runs take no lock, skip the timing and leave
+			// LastRunMilliseconds as it is.
 			action();
 			return true;
 		}
@@ -204,7 +204,7 @@ namespace Throttling
 				{
 					isRunning = true;
 					long start = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-					long elapsed = start - LastRunTicks;
+					long elapsed = start - LastRunMilliseconds;
 					if (elapsed < interval)
 					{
 						if (isIgnore)
@@ -227,7 +227,7 @@ namespace Throttling
 					}
 					await taskFunc().ConfigureAwait(continueOnCapturedContext: false);
 					long end = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-					LastRunTicks = end - (end - start) / 2;
+					LastRunMilliseconds = end - (end - start) / 2;
 					return true;
 				}
 				catch (Exception)

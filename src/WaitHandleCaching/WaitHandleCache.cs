@@ -42,10 +42,10 @@ namespace WaitHandleCaching
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public WaitHandleCache(Func<TKey, TWaitHandle> o, bool removeOnSignal = true)
+        public WaitHandleCache(Func<TKey, TWaitHandle> factory, bool removeOnSignal = true)
         {
             this.handles = new ConcurrentDictionary<TKey, Lazy<TWaitHandle>>();
-            this.factory = o ?? throw new ArgumentNullException(LicenseValidation.LicenseChecker.LookupString(138));
+            this.factory = factory ?? throw new ArgumentNullException(LicenseValidation.LicenseChecker.LookupString(138));
             this.removeOnSignal = removeOnSignal;
             // The mode is fixed at construction. With removeOnSignal, a handle serves one signal or
             // the waits made on it until then, and is then removed and disposed.
@@ -86,26 +86,26 @@ namespace WaitHandleCaching
         public bool SetSignal(TKey key) => this.setSignal(key);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool TryGet(TKey key, out TWaitHandle o)
+        public bool TryGet(TKey key, out TWaitHandle handle)
         {
             if (this.handles.TryGetValue(key, out var lazy))
             {
-                o = lazy.Value;
+                handle = lazy.Value;
                 return true;
             }
-            o = default (TWaitHandle);
+            handle = default (TWaitHandle);
             return false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool TryRemove(TKey key, out TWaitHandle o)
+        public bool TryRemove(TKey key, out TWaitHandle handle)
         {
             if (this.handles.TryRemove(key, out var lazy))
             {
-                o = lazy.Value;
+                handle = lazy.Value;
                 return true;
             }
-            o = default (TWaitHandle);
+            handle = default (TWaitHandle);
             return false;
         }
 
@@ -114,10 +114,10 @@ namespace WaitHandleCaching
         /// without limit.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool WaitForSignalWithTimeout(TKey key, TimeSpan o) => this.waitForSignal(key, (int) o.TotalMilliseconds);
+        public bool WaitForSignalWithTimeout(TKey key, TimeSpan timeout) => this.waitForSignal(key, (int) timeout.TotalMilliseconds);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool WaitForSignal(TKey key, int o = Timeout.Infinite) => this.waitForSignal(key, o);
+        public bool WaitForSignal(TKey key, int timeout = Timeout.Infinite) => this.waitForSignal(key, timeout);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool SetWithoutRemove(TKey key) => this.handles.TryGetValue(key, out var lazy) && lazy.Value.Set();
@@ -145,20 +145,20 @@ namespace WaitHandleCaching
         /// signal arrives.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool WaitWithoutRemove(TKey key, int o) => handles.GetOrAdd(key, new Lazy<TWaitHandle>(() => factory(key))).Value.WaitOne(o);
+        private bool WaitWithoutRemove(TKey key, int timeout) => handles.GetOrAdd(key, new Lazy<TWaitHandle>(() => factory(key))).Value.WaitOne(timeout);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool WaitAndRemove(TKey key, int num)
+        private bool WaitAndRemove(TKey key, int timeout)
         {
-            Lazy<TWaitHandle> lazy1;
+            Lazy<TWaitHandle> lazy;
             lock (waiters)
             {
-                lazy1 = handles.GetOrAdd(key, new Lazy<TWaitHandle>(() => factory(key)));
-                waiters[lazy1] = (waiters.TryGetValue(lazy1, out var count) ? count : 0) + 1;
+                lazy = handles.GetOrAdd(key, new Lazy<TWaitHandle>(() => factory(key)));
+                waiters[lazy] = (waiters.TryGetValue(lazy, out var count) ? count : 0) + 1;
             }
             try
             {
-                return lazy1.Value.WaitOne(num);
+                return lazy.Value.WaitOne(timeout);
             }
             finally
             {
@@ -167,11 +167,11 @@ namespace WaitHandleCaching
                 // the key is left to its own waiters.
                 lock (waiters)
                 {
-                    if (--waiters[lazy1] == 0)
+                    if (--waiters[lazy] == 0)
                     {
-                        waiters.Remove(lazy1);
-                        ((ICollection<KeyValuePair<TKey, Lazy<TWaitHandle>>>)handles).Remove(new KeyValuePair<TKey, Lazy<TWaitHandle>>(key, lazy1));
-                        lazy1.Value.DisposeSafely();
+                        waiters.Remove(lazy);
+                        ((ICollection<KeyValuePair<TKey, Lazy<TWaitHandle>>>)handles).Remove(new KeyValuePair<TKey, Lazy<TWaitHandle>>(key, lazy));
+                        lazy.Value.DisposeSafely();
                     }
                 }
             }

@@ -89,7 +89,7 @@ namespace TeltaNo.Tests
         public async Task ObjectFormContentEncodesPropertiesOrTakesAString()
         {
             var form = new ObjectFormContent(new { a = "x y", b = (string)null, c = "&=" });
-            Assert.Equal(ObjectFormContent.EmptyText, form.Headers.ContentType.MediaType);
+            Assert.Equal(ObjectFormContent.FormMediaType, form.Headers.ContentType.MediaType);
             Assert.Equal("a=x+y&b=&c=%26%3D", await form.ReadAsStringAsync());
 
             Assert.Equal("q=1+2", await new ObjectFormContent("q=1%202").ReadAsStringAsync());

@@ -123,7 +123,7 @@ namespace TeltaNo.Tests
                 Assert.True(store.SetValue("k", 42));
 
                 Assert.Equal(42, await waiter);
-                Assert.Equal(42, store.Wait2("k"));
+                Assert.Equal(42, store.Wait("k"));
 
                 // Removing a slot releases its waiter with the value it held.
                 store.Add("r");
@@ -142,7 +142,7 @@ namespace TeltaNo.Tests
             using (var cancelled = new CancellationTokenSource())
             {
                 Assert.False(store.SetValue("missing", 1));
-                Assert.Equal(0, store.Wait2("missing"));
+                Assert.Equal(0, store.Wait("missing"));
 
                 store.Add("k");
                 Assert.Equal(0, store.WaitFor("k", 20));

@@ -48,9 +48,9 @@ namespace Networking.Http
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public HttpRequestSender(bool useCookies)
+        public HttpRequestSender(bool allowAutoRedirect)
         {
-            if (useCookies)
+            if (allowAutoRedirect)
             {
                 // Passing false keeps the static handler alive when this client is disposed, since
                 // every instance shares it.

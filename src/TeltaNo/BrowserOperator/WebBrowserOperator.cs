@@ -128,7 +128,7 @@ namespace TeltaNo.BrowserOperator
         public Task<string> GetCookieAsync(string domain = null, string path = null) {
             // Null domain or path adds nothing, because string concatenation treats null as empty.
             // Leading dots and slashes are trimmed, so ".a" and "a" read the same section.
-            return Task.FromResult(IniFile.ReadSectionNames("COOKIE_URL_PREFIX" + domain?.Trim('.') + "COOKIE_URL_SEPARATOR" + path?.TrimStart('/')));
+            return Task.FromResult(IniFile.ReadCookies("COOKIE_URL_PREFIX" + domain?.Trim('.') + "COOKIE_URL_SEPARATOR" + path?.TrimStart('/')));
         }
 
         public async Task<string> GetHtmlAsync() {
@@ -277,7 +277,7 @@ namespace TeltaNo.BrowserOperator
         public void SetCookie(string cookie, string domain) {
             // The leading dot is trimmed so that ".a" and "a" write the same entry. domain must
             // not be null.
-            IniFile.WriteEntries("SET_COOKIE_URL_PREFIX" + domain.TrimStart('.'), cookie);
+            IniFile.WriteCookies("SET_COOKIE_URL_PREFIX" + domain.TrimStart('.'), cookie);
 
         }
 
